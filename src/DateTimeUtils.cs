@@ -1,0 +1,23 @@
+using System;
+
+namespace Meflib
+{
+    public static class DateTimeUtils
+    {
+        // According to MEF specification
+        public static DateTime Epoch = new DateTime(1970, 1, 1);
+
+        /// <summary>
+        /// One microsecond is 10 ticks, so 1000000 gives Epoch plus one second.
+        /// </summary>
+        public static DateTime FromUnixTimestampMicroseconds(long microseconds) =>
+            Epoch + new TimeSpan(microseconds * 10);
+
+        /// <summary>
+        /// Goes through milliseconds as a double, so very large spans can lose sub-microsecond
+        /// precision.
+        /// </summary>
+        public static long ToUnixTimeStampMicroseconds(DateTime time) =>
+            (long) ((time - Epoch).TotalMilliseconds * 1000);
+    }
+}
