@@ -14,10 +14,10 @@ namespace Meflib
             Epoch + new TimeSpan(microseconds * 10);
 
         /// <summary>
-        /// Goes through milliseconds as a double, so very large spans can lose sub-microsecond
-        /// precision.
+        /// Whole ticks, 10 to the microsecond, so a round trip through
+        /// FromUnixTimestampMicroseconds gives the value back exactly.
         /// </summary>
         public static long ToUnixTimeStampMicroseconds(DateTime time) =>
-            (long) ((time - Epoch).TotalMilliseconds * 1000);
+            (time - Epoch).Ticks / 10;
     }
 }
