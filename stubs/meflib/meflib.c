@@ -60,13 +60,12 @@ static int read_channel(const char *path, const char *file, channel *c)
 
 void DLL_free_session(session *s)
 {
-    for (int i = 0; s && i < s->count; i++)
+    for (int i = 0; i < s->count; i++)
     {
         free(s->channels[i].name);
         free(s->channels[i].samples);
     }
-    if (s)
-        free(s->channels);
+    free(s->channels);
     free(s);
 }
 
