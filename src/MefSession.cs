@@ -109,14 +109,13 @@ namespace Meflib
         private IList<float> ReadSamplesFloat(int channelIndex, long startSample, long endSample)
         {
             return ReadSamples(channelIndex, startSample, endSample)
-                .Select(i => (float) i)
+                .Select(i => i == MefInterface.MEF_NAN ? Single.NaN : (float) i)
                 .ToList();
         }
 
         private IList<float> ReadSamplesFloatTime(int channelIndex, long startTime, long endTime)
         {
-            // Only time-based reads map MEF_NAN to NaN; index-based reads convert every value
-            // straight to float.
+            // Time-based reads map MEF_NAN to NaN, as index-based reads do.
             var floatQuery =
                 from i in ReadSamplesTime(channelIndex, startTime, endTime)
                     select i == MefInterface.MEF_NAN ? Single.NaN : (float) i;

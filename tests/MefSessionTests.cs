@@ -6,7 +6,8 @@ namespace Meflib.Tests
 {
     /// <summary>
     /// Each test reads a session in the stand-in reader's layout (stubs/meflib/meflib.c), written
-    /// into a temporary folder: channel a at 4 Hz from 2 s, channel b at 2 Hz from 3 s.
+    /// into a temporary folder: channel a at 4 Hz from 2 s with its sixth sample missing, channel b
+    /// at 2 Hz from 3 s.
     /// </summary>
     public class MefSessionTests : IDisposable
     {
@@ -16,7 +17,7 @@ namespace Meflib.Tests
         {
             Directory.CreateDirectory(path);
             File.WriteAllText(Path.Combine(path, "b.txt"), "2 3000000\n10 20 30 40 50\n");
-            File.WriteAllText(Path.Combine(path, "a.txt"), "4 2000000\n1 2 3 4 5 6 7 8\n");
+            File.WriteAllText(Path.Combine(path, "a.txt"), "4 2000000\n1 2 3 4 5 -2147483648 7 8\n");
             File.WriteAllText(Path.Combine(path, "password"), "secret\n");
         }
 
@@ -50,10 +51,10 @@ namespace Meflib.Tests
         }
 
         [Fact]
-        public void ReadSamplesGivesRangeEndExclusive()
+        public void ReadSamplesGivesRangeEndExclusiveWithNaNForMissing()
         {
             var session = Open();
-            Assert.Equal(new float[] { 3, 4, 5 }, session.ReadSamples(session.Channels[0], 2, 5));
+            Assert.Equal(new[] { 3, 4, 5, float.NaN }, session.ReadSamples(session.Channels[0], 2, 6));
             var other = Open().Channels[0];
             Assert.Throws<ArgumentOutOfRangeException>(() => session.ReadSamples(other, 0, 1));
         }

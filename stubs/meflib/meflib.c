@@ -3,7 +3,7 @@
  * - the session path is a directory; each file NAME.txt in it is one channel named NAME, channels
  *   in name order;
  * - a channel file's first line is "<rate in Hz> <start time in Unix microseconds>"; the rest are
- *   its samples, integers separated by white space;
+ *   its samples, integers separated by white space, -2147483648 where a sample is missing;
  * - a file named "password" in the directory, where present, holds the password that the session
  *   needs. */
 #include <ctype.h>
