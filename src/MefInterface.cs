@@ -17,7 +17,7 @@ namespace Meflib
         internal static extern IntPtr ReadMEFSession(string sessPath, string password);
 
         [DllImport("meflib.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "DLL_free_session")]
-        internal static extern void FreeMEFSession(IntPtr sesssion);
+        internal static extern void FreeMEFSession(IntPtr session);
 
         [DllImport("meflib.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "DLL_get_sampling_frequency")]
         internal static extern double ReadSamplingFrequency(IntPtr session);
