@@ -100,7 +100,7 @@ namespace Meflib
             double samplingFrequency = Channels[channelIndex].SamplingFrequency;
             // Buffer holds the sample count implied by the time span in microseconds plus one, so
             // both endpoints fit; at 1000 Hz, a span of 1000000 microseconds gives 1001 slots.
-            var bufferSize = (int) (((double) (endTime - startTime)) / 1000000.0 * samplingFrequency)+1;
+            var bufferSize = (int) ((endTime - startTime) / 1000000.0 * samplingFrequency)+1;
             var output = new int[bufferSize];
             MefInterface.ReadSamplesTime(session, channelIndex, startTime, endTime, output);
             return output;
