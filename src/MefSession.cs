@@ -116,10 +116,8 @@ namespace Meflib
         private IList<float> ReadSamplesFloatTime(int channelIndex, long startTime, long endTime)
         {
             // Time-based reads map MEF_NAN to NaN, as index-based reads do.
-            var floatQuery =
-                from i in ReadSamplesTime(channelIndex, startTime, endTime)
-                    select i == MefInterface.MEF_NAN ? Single.NaN : (float) i;
-            return floatQuery
+            return (from i in ReadSamplesTime(channelIndex, startTime, endTime)
+                    select i == MefInterface.MEF_NAN ? Single.NaN : (float) i)
                 .ToList();
         }
 
