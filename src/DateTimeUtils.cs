@@ -11,13 +11,13 @@ namespace Meflib
         /// One microsecond is 10 ticks, so 1000000 gives Epoch plus one second.
         /// </summary>
         public static DateTime FromUnixTimestampMicroseconds(long microseconds) =>
-            Epoch + new TimeSpan(microseconds * 10);
+            Epoch + new TimeSpan(microseconds * TimeSpan.TicksPerMicrosecond);
 
         /// <summary>
         /// Whole ticks, 10 to the microsecond, so a round trip through
         /// FromUnixTimestampMicroseconds gives the value back exactly.
         /// </summary>
         public static long ToUnixTimeStampMicroseconds(DateTime time) =>
-            (time - Epoch).Ticks / 10;
+            (time - Epoch).Ticks / TimeSpan.TicksPerMicrosecond;
     }
 }
